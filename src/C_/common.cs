@@ -31,6 +31,11 @@ namespace FrameworkCom
 
         public static IMS objIMS = new IMS();
 
+        /// <summary>
+        /// Separator of two codes or two answers (IMS and Drug) in one string
+        /// </summary>
+        public const string lineSeprator = "\r\n";
+
         #region GET IP ADDRESS
         /// <summary>
         /// Method to get the ipaddress of the machine

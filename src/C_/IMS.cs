@@ -1,0 +1,42 @@
+using System.Configuration;
+using System.Web.Services;
+using System.Web.Services.Description;
+using System.Web.Services.Protocols;
+
+namespace FrameworkCom
+{
+    #region IMS Web Service Proxy
+    /// <summary>
+    /// Client proxy of the vendor's apps.php web service
+    /// </summary>
+    [WebServiceBinding(Name = "appsBinding", Namespace = "urn:apps")]
+    public class IMS : SoapHttpClientProtocol
+    {
+        /// <summary>
+        /// appSettings key of the calling program that holds the service address
+        /// </summary>
+        public const string URLSETTING = "IMSUrl";
+
+        /// <summary>
+        /// The address from the calling program's appSettings, else the vendor's address
+        /// </summary>
+        public IMS()
+        {
+            string strUrl = ConfigurationManager.AppSettings[URLSETTING];
+            this.Url = string.IsNullOrEmpty(strUrl) ? "https://apps.vendor.example/webservice/apps.php" : strUrl;
+        }
+
+        /// <summary>
+        /// Sends one request document to the service and returns its answer
+        /// </summary>
+        [SoapDocumentMethod("urn:apps#getData", RequestNamespace = "urn:apps", ResponseNamespace = "urn:apps",
+            Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: System.Xml.Serialization.XmlElement("return")]
+        public string getData(string data)
+        {
+            object[] results = this.Invoke("getData", new object[] { data });
+            return (string)results[0];
+        }
+    }
+    #endregion
+}
