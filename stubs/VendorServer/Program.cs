@@ -149,8 +149,7 @@ namespace VendorServer
             foreach (JObject objItem in (JArray)objData["items"])
             {
                 long lMax;
-                lock (dicMaxRecordId)
-                    dicMaxRecordId.TryGetValue(Convert.ToString(objItem["id"]), out lMax);
+                dicMaxRecordId.TryGetValue(Convert.ToString(objItem["id"]), out lMax);
                 objItem["max_record_id"] = Convert.ToString(lMax);
             }
             return objData;
@@ -162,15 +161,12 @@ namespace VendorServer
         private static long SaveMaxRecordId(JObject objPosted)
         {
             string strItemId = Convert.ToString(objPosted["item_id"]);
-            lock (dicMaxRecordId)
-            {
-                long lMax;
-                dicMaxRecordId.TryGetValue(strItemId, out lMax);
-                foreach (JToken objRecord in (JArray)objPosted["records"])
-                    lMax = Math.Max(lMax, Convert.ToInt64(objRecord["record_id"]));
-                dicMaxRecordId[strItemId] = lMax;
-                return lMax;
-            }
+            long lMax;
+            dicMaxRecordId.TryGetValue(strItemId, out lMax);
+            foreach (JToken objRecord in (JArray)objPosted["records"])
+                lMax = Math.Max(lMax, Convert.ToInt64(objRecord["record_id"]));
+            dicMaxRecordId[strItemId] = lMax;
+            return lMax;
         }
         #endregion
 
@@ -187,13 +183,12 @@ namespace VendorServer
 
         private static string NextTransaction()
         {
-            return "T" + System.Threading.Interlocked.Increment(ref iTransaction);
+            return "T" + ++iTransaction;
         }
 
         private static void Keep(string strName, JObject objPosted)
         {
-            lock (dicMaxRecordId)
-                File.AppendAllText(Path.Combine(strDataPath, "posted", strName + ".jsonl"), objPosted.ToString(Formatting.None) + "\n");
+            File.AppendAllText(Path.Combine(strDataPath, "posted", strName + ".jsonl"), objPosted.ToString(Formatting.None) + "\n");
         }
     }
 }
