@@ -1,4 +1,6 @@
+using System;
 using System.Configuration;
+using System.Net;
 using System.Web.Services;
 using System.Web.Services.Description;
 using System.Web.Services.Protocols;
@@ -18,12 +20,25 @@ namespace FrameworkCom
         public const string URLSETTING = "IMSUrl";
 
         /// <summary>
+        /// The calling program's setting, read before the base class reads its own configuration
+        /// (under Mono that read hands appSettings to the web configuration system)
+        /// </summary>
+        private static readonly string strUrl = ConfigurationManager.AppSettings[URLSETTING];
+
+        /// <summary>
         /// The address from the calling program's appSettings, else the vendor's address
         /// </summary>
         public IMS()
         {
-            string strUrl = ConfigurationManager.AppSettings[URLSETTING];
             this.Url = string.IsNullOrEmpty(strUrl) ? "https://apps.vendor.example/webservice/apps.php" : strUrl;
+        }
+
+        /// <summary>
+        /// The calling program's address wherever it has the setting, also after the address was set otherwise
+        /// </summary>
+        protected override WebRequest GetWebRequest(Uri uri)
+        {
+            return base.GetWebRequest(string.IsNullOrEmpty(strUrl) ? uri : new Uri(strUrl));
         }
 
         /// <summary>

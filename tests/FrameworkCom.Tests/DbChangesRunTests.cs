@@ -34,5 +34,28 @@ namespace FrameworkCom.Tests
                 Assert.Equal(new[] { "Q101" }, objAck.Select(objItem => (string)objItem["QUERY_ID"]));
             }
         }
+
+        [Fact]
+        public void WithoutIdbaPasswordTheRunAsksAppsPhpWithTheClientIdKeepsItAndAppliesTheChange()
+        {
+            string strIdbaPassword = DB.GetIdbaPass(StandIn.DBACONNECTION, "TEST");
+            StandIn.Sql("DELETE FROM DBA.db_change_header");
+            StandIn.Sql("DELETE FROM DBA.utility_version WHERE utility_name = 'IMSFax'");
+            StandIn.Sql("DELETE FROM DBA.system_parameter WHERE param_id = '23'");
+            try
+            {
+                using (Vendor objVendor = new Vendor())
+                {
+                    objVendor.Run("ProcessDbChangeExecution", "");
+                }
+
+                Assert.Equal(strIdbaPassword, DB.GetIdbaPass(StandIn.DBACONNECTION, "TEST"));
+                Assert.Equal("1.0.0", DB.GetUtilityVersion(StandIn.ENGINE, StandIn.DATABASE, "IMSFax", "TEST"));
+            }
+            finally
+            {
+                DB.Insert23Param(strIdbaPassword, StandIn.DBACONNECTION, "TEST");
+            }
+        }
     }
 }

@@ -2,13 +2,12 @@ using Xunit;
 
 namespace FrameworkCom.Tests
 {
-    public class ReportForSaleTests : IClassFixture<Vendor>
+    public class ReportForSaleTests
     {
         private readonly FrameworkCom_Class objCom = new FrameworkCom_Class();
 
-        public ReportForSaleTests(Vendor objVendor)
+        public ReportForSaleTests()
         {
-            Common.objIMS.Url = objVendor.strUrl + "apps.php";
             StandIn.Sql("DELETE FROM idba.provider_licenses");
         }
 

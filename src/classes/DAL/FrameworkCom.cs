@@ -2065,6 +2065,7 @@ namespace FrameworkCom
 
                         if (connectionStr != "")
                         {
+                            clientId = DB.GetSystemParameter("44", connectionStr, LOGFORDBCHANGE);
                             encPass = DB.GetIdbaPass(connectionStr, LOGFORDBCHANGE);
                             if (string.IsNullOrEmpty(encPass))
                             {
