@@ -118,6 +118,7 @@ namespace FrameworkCom
 
                 objProcess.StartInfo.FileName = strFileName;
                 objProcess.StartInfo.Arguments = strArguments;
+                objProcess.StartInfo.WorkingDirectory = strWorkingDirectory;
 
                 objProcess.Start();
                 if (bIsWait == true)

@@ -90,10 +90,11 @@ namespace FrameworkCom.Tests
         }
 
         [Fact]
-        public void ServerDetailsOfDbsvcOutputGiveTheEngineAndDatabase()
+        public void ServerDetailsOfDbsvcOutputWrittenInTheWorkingDirectoryGiveTheEngineAndDatabase()
         {
-            string strFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
-            File.WriteAllText(strFile, "SQL Anywhere Service Utility Version 17.0.10.6285\r\n" +
+            string strDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(strDirectory);
+            File.WriteAllText(Path.Combine(strDirectory, "dbsvc.txt"), "SQL Anywhere Service Utility Version 17.0.10.6285\r\n" +
                 "  Service Name: SQLANYs_IMS\r\n  Display Name: SQL Anywhere - IMS\r\n  Service Type: Network server\r\n" +
                 "  Service group: SQLANYServer\r\n  Start Type: Automatic\r\n  Service command line options:\r\n" +
                 "    -n ims_engine -x tcpip -c 25p \"C:/IMS/Data/ims_db.db\"\r\n");
@@ -103,7 +104,10 @@ namespace FrameworkCom.Tests
             Log.strLogLevel = "0";
             Vendor.Call(objCom, "SetupData", "TEST");
 
-            Vendor.Call(null, "GetServerDetails", strFile, 0, objService, false);
+            // cp stands in for cmd.exe running dbsvc: it writes the output file under the working directory given
+            Common.StartProcess("cp", "dbsvc.txt ServerDetail.txt", true, false, true, strDirectory, "TEST");
+
+            Vendor.Call(null, "GetServerDetails", Path.Combine(strDirectory, "ServerDetail.txt"), 0, objService, false);
 
             DataRow rowServer = ((DataTable)Vendor.GetField("dtDBList")).Rows[0];
             Assert.Equal(new object[] { "IMS, IMS", "Sybase16", "ims_engine", "ims_db" }, rowServer.ItemArray);

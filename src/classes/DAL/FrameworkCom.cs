@@ -394,6 +394,7 @@ namespace FrameworkCom
                         {
                             drugEngineName = Convert.ToString(key.GetValue("ServerName"));
                         }
+                        key.Close();
                     }
 
                     Log.WriteLog("Drug engine name is:" + drugEngineName, LOGFORGETDBAPASSWORD);
@@ -856,19 +857,22 @@ namespace FrameworkCom
 
         public bool ResizeImage(string imagePath)
         {
+            Image img = null;
             try
             {
                 Log.WriteLog("Image Path: " + imagePath, LOGFORRESIZEIMAGE);
 
-                Image img = Image.FromFile(imagePath);
+                img = Image.FromFile(imagePath);
 
                 if (img.VerticalResolution != 96 | img.HorizontalResolution != 96)
                 {
-                    Bitmap bmp = new Bitmap(img);
-                    img.Dispose();
-                    img = null;
-                    bmp.SetResolution(96, 96);
-                    bmp.Save(imagePath, ImageFormat.Jpeg);
+                    using (Bitmap bmp = new Bitmap(img))
+                    {
+                        img.Dispose();
+                        img = null;
+                        bmp.SetResolution(96, 96);
+                        bmp.Save(imagePath, ImageFormat.Jpeg);
+                    }
                 }
                 else
                 {
@@ -879,6 +883,11 @@ namespace FrameworkCom
             {
                 Log.WriteLog("Error in ResizeImage: " + ex.Message, LOGFORRESIZEIMAGE);
                 return false;
+            }
+            finally
+            {
+                if (img != null)
+                    img.Dispose();
             }
 
             return true;
@@ -1096,6 +1105,7 @@ namespace FrameworkCom
             if (key != null)
             {
                 sybase17Path = Convert.ToString(key.GetValue(SYBASELOCATION));
+                key.Close();
             }
             else
             {
@@ -1111,6 +1121,7 @@ namespace FrameworkCom
                 if (key != null)
                 {
                     sybase16Path = Convert.ToString(key.GetValue(SYBASELOCATION));
+                    key.Close();
                 }
             }
 
@@ -1248,6 +1259,9 @@ namespace FrameworkCom
                     "Service group:"
 		        };
             string[] separatorDBFile = new string[] { "-n" };
+
+            if (strFileData.Trim() == "")
+                return;
 
             strArTempData = strFileData.Split(sep, StringSplitOptions.RemoveEmptyEntries);
             iLineCount = strArTempData.Length;
@@ -2115,6 +2129,7 @@ namespace FrameworkCom
                                     {
                                         Log.WriteLog("Client ID is missing", LOGFORDBCHANGE);
                                     }
+                                    objMTDSNCrypt.RevokeDBA(idbaConnStr, "sybase16");
                                     continue;
                                 }
 
