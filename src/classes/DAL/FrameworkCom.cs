@@ -900,18 +900,18 @@ namespace FrameworkCom
             string strIPList = "";
             try
             {
-                IPHostEntry HosEN = Dns.GetHostEntry(Dns.GetHostName());
-                foreach (IPAddress IPA in HosEN.AddressList)
+                IPHostEntry hostEntry = Dns.GetHostEntry(Dns.GetHostName());
+                foreach (IPAddress ip in hostEntry.AddressList)
                 {
-                    if (Convert.ToString(IPA.AddressFamily) == "InterNetwork")
+                    if (Convert.ToString(ip.AddressFamily) == "InterNetwork")
                     {
                         if (strIPList.Length == 0)
                         {
-                            strIPList = Convert.ToString(IPA);
+                            strIPList = Convert.ToString(ip);
                         }
                         else
                         {
-                            strIPList = strIPList + "," + Convert.ToString(IPA);
+                            strIPList = strIPList + "," + Convert.ToString(ip);
                         }
 
                     }
@@ -931,14 +931,14 @@ namespace FrameworkCom
             string strMacAddress = "";
             try
             {
-                foreach (NetworkInterface C_NetworkInterface in NetworkInterface.GetAllNetworkInterfaces())
+                foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
                 {
-                    if ((C_NetworkInterface.OperationalStatus == OperationalStatus.Up) && (!C_NetworkInterface.Description.Contains("Virtual")) &&
-                       (!C_NetworkInterface.Description.Contains("Pseudo")))
+                    if ((nic.OperationalStatus == OperationalStatus.Up) && (!nic.Description.Contains("Virtual")) &&
+                       (!nic.Description.Contains("Pseudo")))
                     {
-                        if (C_NetworkInterface.GetPhysicalAddress().ToString() != "")
+                        if (nic.GetPhysicalAddress().ToString() != "")
                         {
-                            strMacAddress = C_NetworkInterface.GetPhysicalAddress().ToString();
+                            strMacAddress = nic.GetPhysicalAddress().ToString();
                             break;
                         }
                     }
