@@ -2352,7 +2352,7 @@ namespace FrameworkCom
                 string engineName = string.Empty;
                 string dbName = string.Empty;
 
-                bool strLive = false;
+                bool bisLive = false;
 
                 string ResponseString = string.Empty;
 
@@ -2363,7 +2363,7 @@ namespace FrameworkCom
                         encPass = "";
                         idbaConnStr = "";
                         clientId = "";
-                        strLive = false;
+                        bisLive = false;
                         ResponseString = string.Empty;
 
                         engineName = row[3].ToString();
@@ -2409,11 +2409,11 @@ namespace FrameworkCom
                             }
                             #endregion
 
-                            string strLiveAll = DB.GetIsLiveStatusDatabaseInformation(connectionStr, LOGFORGETMETERDATAFROMCLS);
-                            strLive = !string.IsNullOrEmpty(strLiveAll) ? Convert.ToBoolean(strLiveAll) : false;
+                            string strLive = DB.GetIsLiveStatusDatabaseInformation(connectionStr, LOGFORGETMETERDATAFROMCLS);
+                            bisLive = !string.IsNullOrEmpty(strLive) ? Convert.ToBoolean(strLive) : false;
                             if (Log.strLogLevel == "1")
                             {
-                                Log.WriteLog("Is Live Service: " + strLive.ToString(), LOGFORGETMETERDATAFROMCLS);
+                                Log.WriteLog("Is Live Service: " + bisLive.ToString(), LOGFORGETMETERDATAFROMCLS);
                             }
 
                             clientId = DB.GetSystemParameter("44", connectionStr, LOGFORGETMETERDATAFROMCLS);
@@ -2594,7 +2594,7 @@ namespace FrameworkCom
                                                 requestObject.Add("client_id", clientId);
                                                 requestObject.Add("product_name", PRODUCTNAME);
                                                 requestObject.Add("db_service", dbName);
-                                                requestObject.Add("is_live", strLive);
+                                                requestObject.Add("is_live", bisLive);
                                                 requestObject.Add("mac_id", macAddress);
                                                 requestObject.Add("domain_name", domainName);
                                                 requestObject.Add("computer_name", machineName);
