@@ -695,24 +695,24 @@ namespace FrameworkCom
             {
                 if (parameters.Length == 7)
                 {
-                    string macnumber = parameters[0];
-                    string ipaddress = parameters[1];
-                    string machinename = parameters[2];
-                    string uid = parameters[6];
+                    string branezaID = parameters[0];
+                    string engineName = parameters[1];
+                    string dbName = parameters[2];
+                    string isActive = parameters[6];
                     string empid = parameters[3];
                     string lictype = parameters[4];
                     string deskey = parameters[5];
 
-                    string encpass = Common.GetIDBAPassword(macnumber.Trim(), REPORTFORSALE);
+                    string encpass = Common.GetIDBAPassword(branezaID.Trim(), REPORTFORSALE);
 
                     encpass = Common.DecryptRJ256(Common.sKy, Common.sIV, encpass, REPORTFORSALE);
 
                     encpass = "idba_" + encpass.Trim(new char[] { '\0' });
 
-                    string idbConnectionString = DB.ValidateIDBAConnection(ipaddress, machinename, encpass, macnumber, REPORTFORSALE);
+                    string idbConnectionString = DB.ValidateIDBAConnection(engineName, dbName, encpass, branezaID, REPORTFORSALE);
 
                     string insertReportForSaleTable = @"INSERT INTO idba.provider_licenses (empid,lic_type,lic_key,active) " +
-                        "VALUES('" + EscapeSqlValue(empid) + "','" + EscapeSqlValue(lictype) + "','" + EscapeSqlValue(deskey) + "','" + EscapeSqlValue(uid) + "');";
+                        "VALUES('" + EscapeSqlValue(empid) + "','" + EscapeSqlValue(lictype) + "','" + EscapeSqlValue(deskey) + "','" + EscapeSqlValue(isActive) + "');";
 
                     try
                     {
@@ -752,22 +752,22 @@ namespace FrameworkCom
             {
                 if (parameters.Length == 6)
                 {
-                    string macnumber = parameters[0];
-                    string ipaddress = parameters[1];
-                    string machinename = parameters[2];
+                    string branezaID = parameters[0];
+                    string engineName = parameters[1];
+                    string dbName = parameters[2];
                     string deskey = parameters[3];
                     string empid = parameters[4];
-                    string uid = parameters[5];
+                    string isActive = parameters[5];
 
-                    string encpass = Common.GetIDBAPassword(macnumber.Trim(), REPORTFORSALE);
+                    string encpass = Common.GetIDBAPassword(branezaID.Trim(), REPORTFORSALE);
 
                     encpass = Common.DecryptRJ256(Common.sKy, Common.sIV, encpass, REPORTFORSALE);
 
                     encpass = "idba_" + encpass.Trim(new char[] { '\0' });
 
-                    string idbConnectionString = DB.ValidateIDBAConnection(ipaddress, machinename, encpass, macnumber, REPORTFORSALE);
+                    string idbConnectionString = DB.ValidateIDBAConnection(engineName, dbName, encpass, branezaID, REPORTFORSALE);
 
-                    string updateReportForSaleTable = "Update idba.provider_licenses Set idba.provider_licenses.lic_key = '" + EscapeSqlValue(deskey) + "', idba.provider_licenses.active = '" + EscapeSqlValue(uid) + "' Where idba.provider_licenses.empid = '" + EscapeSqlValue(empid) + "';";
+                    string updateReportForSaleTable = "Update idba.provider_licenses Set idba.provider_licenses.lic_key = '" + EscapeSqlValue(deskey) + "', idba.provider_licenses.active = '" + EscapeSqlValue(isActive) + "' Where idba.provider_licenses.empid = '" + EscapeSqlValue(empid) + "';";
 
                     Log.WriteLog("Sql: " + updateReportForSaleTable, REPORTFORSALE);
 
@@ -810,21 +810,21 @@ namespace FrameworkCom
             {
                 if (parameters.Length == 5)
                 {
-                    string macnumber = parameters[0];
-                    string ipaddress = parameters[1];
-                    string machinename = parameters[2];
-                    string uid = parameters[3];
+                    string branezaID = parameters[0];
+                    string engineName = parameters[1];
+                    string dbName = parameters[2];
+                    string empid = parameters[3];
                     string lictype = parameters[4];
 
-                    string encpass = Common.GetIDBAPassword(macnumber.Trim(), REPORTFORSALE);
+                    string encpass = Common.GetIDBAPassword(branezaID.Trim(), REPORTFORSALE);
 
                     encpass = Common.DecryptRJ256(Common.sKy, Common.sIV, encpass, REPORTFORSALE);
 
                     encpass = "idba_" + encpass.Trim(new char[] { '\0' });
 
-                    string idbConnectionString = DB.ValidateIDBAConnection(ipaddress, machinename, encpass, macnumber, REPORTFORSALE);
+                    string idbConnectionString = DB.ValidateIDBAConnection(engineName, dbName, encpass, branezaID, REPORTFORSALE);
 
-                    string deleteReportForSaleTable = "Delete From idba.provider_licenses where idba.provider_licenses.empid ='" + EscapeSqlValue(uid) + "' and idba.provider_licenses.lic_type='" + EscapeSqlValue(lictype) + "';";
+                    string deleteReportForSaleTable = "Delete From idba.provider_licenses where idba.provider_licenses.empid ='" + EscapeSqlValue(empid) + "' and idba.provider_licenses.lic_type='" + EscapeSqlValue(lictype) + "';";
 
                     try
                     {
