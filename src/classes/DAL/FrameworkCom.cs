@@ -441,30 +441,30 @@ namespace FrameworkCom
                             {
                                 string[] connectionStringString = splitStringDescrp[0].Split(new char[] { ';' });
                                 string[] tempPassword = connectionStringString[2].Split(new char[] { '=' });
-                                idbaDBPassword = Convert.ToString(tempPassword[1]);
+                                idbaDBPassword = tempPassword[1];
                                 string[] tempUID = connectionStringString[3].Split(new char[] { '=' });
-                                idbaDBUserName = Convert.ToString(tempUID[1]);
+                                idbaDBUserName = tempUID[1];
 
                                 idbaDB = idbaDBUserName + "||" + idbaDBPassword;
                             }
                             else
                             {
-                                idbaDB = Convert.ToString(splitStringDescrp[0]);
+                                idbaDB = splitStringDescrp[0];
                             }
 
                             if (Convert.ToInt32(splitStringCode[1]) == 1)
                             {
                                 string[] connectionStringString = splitStringDescrp[1].Split(new char[] { ';' });
                                 string[] tempPassword = connectionStringString[2].Split(new char[] { '=' });
-                                drugDBPassword = Convert.ToString(tempPassword[1]);
+                                drugDBPassword = tempPassword[1];
                                 string[] tempUID = connectionStringString[3].Split(new char[] { '=' });
-                                drugDBUserName = Convert.ToString(tempUID[1]);
+                                drugDBUserName = tempUID[1];
 
                                 drugDB = drugDBUserName + "||" + drugDBPassword;
                             }
                             else
                             {
-                                drugDB = Convert.ToString(splitStringDescrp[1]);
+                                drugDB = splitStringDescrp[1];
                             }
 
                             response[1] = idbaDB + Common.lineSeprator + drugDB;
@@ -513,7 +513,7 @@ namespace FrameworkCom
                     Log.WriteLog("Error in GetDBAPassword:" + ex.Message, LOGFORGETDBAPASSWORD);
                 }
                 response[0] = "-7" + Common.lineSeprator + "-7";
-                response[1] = ex.Message.ToString() + Common.lineSeprator + ex.Message.ToString();
+                response[1] = ex.Message + Common.lineSeprator + ex.Message;
                 return response;
             }
         }
@@ -601,7 +601,7 @@ namespace FrameworkCom
                         }
                         else
                         {
-                            idbaPassword = Convert.ToString(response[1]);
+                            idbaPassword = response[1];
                         }
                         response[1] = idbaPassword;
                         return response;
@@ -652,7 +652,7 @@ namespace FrameworkCom
                         }
                         else
                         {
-                            idbaPassword = Convert.ToString(response[1]);
+                            idbaPassword = response[1];
                         }
                         response[1] = idbaPassword;
                         return response;
@@ -678,7 +678,7 @@ namespace FrameworkCom
                     Log.WriteLog("Error in GetDBAPassword:" + ex.Message, LOGFORGETDBAPASSWORD);
                 }
                 response[0] = "-7";
-                response[1] = ex.Message.ToString();
+                response[1] = ex.Message;
                 return response;
             }
         }
@@ -1266,7 +1266,7 @@ namespace FrameworkCom
             strArTempData = strFileData.Split(sep, StringSplitOptions.RemoveEmptyEntries);
             iLineCount = strArTempData.Length;
             strTempData = strArTempData[iLineCount - 1].Replace("\r", " ").Replace("\t", " ").Replace("\n", " ");
-            strArTempData = Convert.ToString(strTempData).Split(separatorDBFile, StringSplitOptions.RemoveEmptyEntries);
+            strArTempData = strTempData.Split(separatorDBFile, StringSplitOptions.RemoveEmptyEntries);
             iArLength = strArTempData.Length;
             strArTempData[iArLength - 1] = strArTempData[iArLength - 1].Replace("\"", "");
 
@@ -1299,7 +1299,7 @@ namespace FrameworkCom
             }
 
             rowServer = dtDBList.NewRow();
-            rowServer[0] = Convert.ToString(service.DisplayName).Replace("SQL Anywhere - ", "") + ", IMS";
+            rowServer[0] = service.DisplayName.Replace("SQL Anywhere - ", "") + ", IMS";
 
             if (strArTempData.Length > 2)
             {
@@ -1319,7 +1319,7 @@ namespace FrameworkCom
             }
             else
             {
-                if (Convert.ToString(service.DisplayName).ToLower().Contains("sql anywhere - "))
+                if (service.DisplayName.ToLower().Contains("sql anywhere - "))
                 {
                     rowServer[1] = "Sybase16";
                 }
@@ -2277,7 +2277,7 @@ namespace FrameworkCom
                                             {
                                                 Log.WriteLog("Making Post Call: ", LOGFORDBCHANGE);
                                             }
-                                            responsebytes = webClient.UploadValues(urlToCall + "", "POST", reqparm);
+                                            responsebytes = webClient.UploadValues(urlToCall, "POST", reqparm);
 
                                             ResponseString = Encoding.Default.GetString(responsebytes);
                                         }
@@ -2581,8 +2581,7 @@ namespace FrameworkCom
 
                                                 DataTable dt = DB.GetTable(strQuery, connectionStr, LOGFORGETMETERDATAFROMCLS);
 
-                                                string temp = string.Empty;
-                                                temp = JsonConvert.SerializeObject(dt, Newtonsoft.Json.Formatting.None).Trim();
+                                                string temp = JsonConvert.SerializeObject(dt, Formatting.None).Trim();
 
                                                 JObject requestObject = new JObject();
                                                 requestObject.Add("client", clientObject);
