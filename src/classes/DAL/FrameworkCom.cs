@@ -440,12 +440,12 @@ namespace FrameworkCom
                             if (Convert.ToInt32(splitStringCode[0]) == 1)
                             {
                                 string[] connectionStringString = splitStringDescrp[0].Split(new char[] { ';' });
-                                string[] tempPassword = connectionStringString[2].Split(new char[] { '=' });
-                                idbaDBPassword = tempPassword[1];
-                                string[] tempUID = connectionStringString[3].Split(new char[] { '=' });
+                                string[] tempUID = connectionStringString[2].Split(new char[] { '=' });
                                 idbaDBUserName = tempUID[1];
+                                string[] tempPassword = connectionStringString[3].Split(new char[] { '=' });
+                                idbaDBPassword = tempPassword[1];
 
-                                idbaDB = idbaDBUserName + "||" + idbaDBPassword;
+                                idbaDB = idbaDBPassword + "||" + idbaDBUserName;
                             }
                             else
                             {
@@ -455,12 +455,12 @@ namespace FrameworkCom
                             if (Convert.ToInt32(splitStringCode[1]) == 1)
                             {
                                 string[] connectionStringString = splitStringDescrp[1].Split(new char[] { ';' });
-                                string[] tempPassword = connectionStringString[2].Split(new char[] { '=' });
-                                drugDBPassword = tempPassword[1];
-                                string[] tempUID = connectionStringString[3].Split(new char[] { '=' });
+                                string[] tempUID = connectionStringString[2].Split(new char[] { '=' });
                                 drugDBUserName = tempUID[1];
+                                string[] tempPassword = connectionStringString[3].Split(new char[] { '=' });
+                                drugDBPassword = tempPassword[1];
 
-                                drugDB = drugDBUserName + "||" + drugDBPassword;
+                                drugDB = drugDBPassword + "||" + drugDBUserName;
                             }
                             else
                             {
