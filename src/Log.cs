@@ -24,10 +24,10 @@ namespace FrameworkCom
                 string strLogFinalPath = LOGPATH + string.Format("{0:MMM-yyyy}", currTime) + "\\";
                 CreateDirectory(strLogFinalPath);
 
-                switch ((strLogFor).ToUpper())
+                switch (strLogFor.ToUpper())
                 {
                     case "GETDATAFROMCLS":
-                        strLogFinalPath = strLogFinalPath + "mltnl1_" + (string.Format("{0:MM-dd-yyyy}", currTime)) + ".txt";
+                        strLogFinalPath = strLogFinalPath + "mltnl1_" + string.Format("{0:MM-dd-yyyy}", currTime) + ".txt";
                         break;
                     case "CHECKL":
                         strLogFinalPath = strLogFinalPath + "mltnl2_" + string.Format("{0:MM-dd-yyyy}", currTime) + ".txt";
@@ -89,9 +89,9 @@ namespace FrameworkCom
             {
                 StreamWriter swLog = new StreamWriter(strFilePath, bIsAppend);
                 if (bIsSingleLine == true)
-                    swLog.WriteLine(Convert.ToString(strContent));
+                    swLog.WriteLine(strContent);
                 else
-                    swLog.Write(Convert.ToString(strContent));
+                    swLog.Write(strContent);
                 swLog.Close();
                 swLog.Dispose();
             }

@@ -45,8 +45,7 @@ namespace FrameworkCom
             string strLocalIP = "";
             try
             {
-                IPHostEntry hostEntry = default(IPHostEntry);
-                hostEntry = Dns.GetHostEntry(Dns.GetHostName());
+                IPHostEntry hostEntry = Dns.GetHostEntry(Dns.GetHostName());
 
                 foreach (IPAddress ip in hostEntry.AddressList)
                 {
@@ -166,8 +165,7 @@ namespace FrameworkCom
             try
             {
                 StreamReader sr = new StreamReader(strFilePath);
-                string strRecord;
-                strRecord = sr.ReadToEnd();
+                string strRecord = sr.ReadToEnd();
                 sr.Close();
                 sr.Dispose();
                 return strRecord;
@@ -188,22 +186,18 @@ namespace FrameworkCom
             try
             {
 
-                string sEncryptedString = prm_text_to_decrypt;
                 RijndaelManaged myRijndael = new RijndaelManaged();
                 myRijndael.Padding = PaddingMode.Zeros;
                 myRijndael.Mode = CipherMode.CBC;
                 myRijndael.KeySize = 256;
                 myRijndael.BlockSize = 256;
 
-                byte[] key = null;
-                byte[] IV = null;
-
-                key = System.Text.Encoding.ASCII.GetBytes(prm_key);
-                IV = System.Text.Encoding.ASCII.GetBytes(prm_iv);
+                byte[] key = System.Text.Encoding.ASCII.GetBytes(prm_key);
+                byte[] IV = System.Text.Encoding.ASCII.GetBytes(prm_iv);
 
                 ICryptoTransform decryptor = myRijndael.CreateDecryptor(key, IV);
 
-                byte[] sEncrypted = Convert.FromBase64String(sEncryptedString);
+                byte[] sEncrypted = Convert.FromBase64String(prm_text_to_decrypt);
                 byte[] fromEncrypt = new byte[sEncrypted.Length + 1];
 
                 MemoryStream msDecrypt = new MemoryStream(sEncrypted);
@@ -227,11 +221,10 @@ namespace FrameworkCom
         {
             try
             {
-                string strFinalStr = string.Empty;
-                strFinalStr = strParseString.Substring(strParseString.IndexOf(strStartString) + strStartString.Length, strParseString.IndexOf(strEndString) - (strParseString.IndexOf(strStartString) + strStartString.Length));
+                string strFinalStr = strParseString.Substring(strParseString.IndexOf(strStartString) + strStartString.Length, strParseString.IndexOf(strEndString) - (strParseString.IndexOf(strStartString) + strStartString.Length));
                 if (isDecode == true)
                 {
-                    strFinalStr = Convert.ToString(Encoding.ASCII.GetString(Convert.FromBase64String(strFinalStr)));
+                    strFinalStr = Encoding.ASCII.GetString(Convert.FromBase64String(strFinalStr));
                     return strFinalStr;
                 }
                 return strFinalStr;
