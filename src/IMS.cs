@@ -30,7 +30,7 @@ namespace FrameworkCom
         /// </summary>
         public IMS()
         {
-            this.Url = string.IsNullOrEmpty(strUrl) ? "https://apps.vendor.example/webservice/apps.php" : strUrl;
+            this.Url = string.IsNullOrEmpty(strUrl) ? FrameworkCom_Class.APPSMOSCOM : strUrl;
         }
 
         /// <summary>

@@ -72,7 +72,7 @@ namespace FrameworkCom
         #endregion
 
         #region url constant
-        private const string APPSMOSCOM = "https://apps.vendor.example/webservice/apps.php";
+        internal const string APPSMOSCOM = "https://apps.vendor.example/webservice/apps.php";
         #endregion
 
         #region Default Constructor - Must!
