@@ -2581,7 +2581,7 @@ namespace FrameworkCom
 
                                                 DataTable dt = DB.GetTable(strQuery, connectionStr, LOGFORGETMETERDATAFROMCLS);
 
-                                                string temp = JsonConvert.SerializeObject(dt, Formatting.None).Trim();
+                                                string jsonRecords = JsonConvert.SerializeObject(dt, Formatting.None).Trim();
 
                                                 JObject requestObject = new JObject();
                                                 requestObject.Add("client", clientObject);
@@ -2603,7 +2603,7 @@ namespace FrameworkCom
                                                 requestObject.Add("trigger_source", triggerName);
                                                 requestObject.Add("use_saved_id", useSavedId);
                                                 requestObject.Add("trigger_install_datetime", triggerInstallDate);
-                                                requestObject.Add("records", JArray.Parse(temp));
+                                                requestObject.Add("records", JArray.Parse(jsonRecords));
 
                                                 string urlEncodedAfterJson = JsonConvert.SerializeObject(requestObject, Formatting.Indented);
 
